@@ -7,7 +7,7 @@ using Eto.Forms;
 using Eto.Wpf.Forms.Controls;
 
 using System.Threading.Tasks;
-using Torsaria.WebView;
+using Torsaria.Shared;
 
 namespace Torsaria.Rhino
 {
