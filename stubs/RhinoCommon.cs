@@ -14,16 +14,13 @@ using Rhino.PlugIns;
 
 namespace Rhino
 {
-    public enum UnitSystem { None = 0, Millimeters = 2, Centimeters = 3, Meters = 4, Inches = 8, Feet = 9 }
+    public enum UnitSystem { None = 0, Millimeters = 2, Meters = 4 }
 
     public static class RhinoMath
     {
         public static double MetersPerUnit(UnitSystem units) => units switch
         {
             UnitSystem.Millimeters => 0.001,
-            UnitSystem.Centimeters => 0.01,
-            UnitSystem.Inches => 0.0254,
-            UnitSystem.Feet => 0.3048,
             _ => 1.0
         };
     }

@@ -21,6 +21,7 @@ namespace Torsaria.Rhino
     {
         readonly RhinoDoc _doc;
         readonly SettingsProps _settings;
+        readonly double _scale;
         readonly MemoryStream _buffer = new();
         readonly List<Schema.BufferView> _bufferViews = new();
         readonly List<Schema.Accessor> _accessors = new();
@@ -31,6 +32,7 @@ namespace Torsaria.Rhino
         {
             _doc = doc;
             _settings = settings;
+            _scale = RhinoMath.MetersPerUnit(doc.ModelUnitSystem);
         }
 
         public byte[] GetGltf()
@@ -142,11 +144,8 @@ namespace Torsaria.Rhino
         /// <summary>
         /// Metres, and Rhino's Z-up turned to glTF's Y-up.
         /// </summary>
-        Vector3 ToGltf(double x, double y, double z)
-        {
-            var scale = RhinoMath.MetersPerUnit(_doc.ModelUnitSystem);
-            return new Vector3((float)(x * scale), (float)(z * scale), (float)(-y * scale));
-        }
+        Vector3 ToGltf(double x, double y, double z) =>
+            new((float)(x * _scale), (float)(z * _scale), (float)(-y * _scale));
 
         static T[] OrNull<T>(List<T> items) => items.Count == 0 ? null : items.ToArray();
     }
