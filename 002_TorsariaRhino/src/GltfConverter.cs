@@ -41,6 +41,7 @@ namespace Torsaria.Rhino
             // the document's meshing parameters.
             var objects = _doc.Objects.GetSelectedObjects(false, false)
                 .Select(o => o.Geometry is Mesh mesh ? new[] { mesh } : o.GetMeshes(MeshType.Render));
+            // Combine puts every selected mesh in one glTF mesh and node; otherwise each object has its own.
             IEnumerable<IEnumerable<Mesh>> groups = _settings.Combine ? new[] { objects.SelectMany(m => m) } : objects;
             foreach (var group in groups)
                 AddMesh(group);
