@@ -25,6 +25,7 @@ namespace Torsaria.Rhino
 		protected override void OnDocumentLoaded(WebViewLoadedEventArgs e)
 		{
 			Visible = true;
+			base.OnDocumentLoaded(e);
 		}
 	}
 
