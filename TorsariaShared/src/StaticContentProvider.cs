@@ -60,10 +60,10 @@ static class StaticContentProvider
 
   static string FixPath(string path)
   {
-    var exists = Path.GetExtension(path);
+    var extension = Path.GetExtension(path);
     // Any path without an extension, or ending in "/", serves the start page, so routes the page
     // handles itself still load it.
-    if (string.IsNullOrWhiteSpace(exists) || path.EndsWith("/"))
+    if (string.IsNullOrWhiteSpace(extension) || path.EndsWith("/"))
       path = "/index.html";
     return path;
   }
