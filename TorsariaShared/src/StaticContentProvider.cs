@@ -28,8 +28,7 @@ static class StaticContentProvider
     // "Torsaria.Shared.web.js.app.js".
     var resourcePath = "Torsaria.Shared.web" + path.Replace('/', '.');
     var assembly = typeof(StaticContentProvider).Assembly;
-    var result = assembly.GetManifestResourceStream(resourcePath);
-    return result;
+    return assembly.GetManifestResourceStream(resourcePath);
   }
 
   private static string GetContentType(Uri url)
@@ -37,7 +36,7 @@ static class StaticContentProvider
     var path = url.AbsolutePath;
     path = FixPath(path);
     // The match is case-insensitive, and unknown extensions fall back to a generic binary type.
-    var contentType = Path.GetExtension(path).ToLowerInvariant() switch
+    return Path.GetExtension(path).ToLowerInvariant() switch
     {
       ".jpg" => "image/jpeg",
       ".jpeg" => "image/jpeg",
@@ -55,7 +54,6 @@ static class StaticContentProvider
       ".zip" => "application/zip",
       _ => "application/octet-stream"
     };
-    return contentType;
   }
 
   static string FixPath(string path)

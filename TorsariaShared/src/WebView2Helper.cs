@@ -22,8 +22,7 @@ public static class WebView2Helper
       AllowSingleSignOnUsingOSPrimaryAccount = true,
     };
     // A null browser folder uses the installed WebView2 runtime.
-    var env = await CoreWebView2Environment.CreateAsync(null, dataFolder, options);
-    return env;
+    return await CoreWebView2Environment.CreateAsync(null, dataFolder, options);
   }
 
   /// <summary>
