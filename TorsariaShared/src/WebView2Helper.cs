@@ -35,7 +35,7 @@ public static class WebView2Helper
     settings.IsStatusBarEnabled = false;
     settings.UserAgent = handler.Host + "-win";
     // Only requests to this host are intercepted; everything else goes to the network.
-    coreWebView2.AddWebResourceRequestedFilter("http://torsaria/*", CoreWebView2WebResourceContext.All);
+    coreWebView2.AddWebResourceRequestedFilter(WebViewHandler.Url + "/*", CoreWebView2WebResourceContext.All);
     coreWebView2.WebResourceRequested += async (s, e) =>
     {
       // The deferral keeps the request open across the await; it must be completed, or the request
